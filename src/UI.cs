@@ -90,7 +90,7 @@ public static class UI
         float ph = Rot.On ? Screen.width : Screen.height;
         Portrait = ph > pw * 1.2f;
         S = Portrait ? pw / PortraitWidth
-                     : Mathf.Clamp(Screen.height / 1080f, 0.7f, 3f) * Mathf.Clamp(Plugin.UiScale.Value, 0.5f, 2f);
+                     : Mathf.Clamp(ph / 1080f, 0.7f, 3f) * Mathf.Clamp(Plugin.UiScale.Value, 0.5f, 2f);
         W = pw / S; H = ph / S;
         GUI.matrix = Rot.On ? Rot.GuiMatrix(S) : Matrix4x4.Scale(new Vector3(S, S, 1f));
         // While the input is faked, the mouse position is taken from the input.
@@ -181,10 +181,10 @@ public static class UI
     public static readonly List<int>  AboveO = new List<int>();
 
     /// <summary>
-    /// The style is cached per texture on first use, and the border passed then is kept for later
-    /// calls. Each texture must therefore always be drawn with the same border.
+    /// The style is cached per texture and border on first use, so one texture may be drawn with
+    /// several borders.
     /// </summary>
-    private static readonly Dictionary<Texture2D, GUIStyle> nine = new Dictionary<Texture2D, GUIStyle>();
+    private static readonly Dictionary<(Texture2D, int), GUIStyle> nine = new Dictionary<(Texture2D, int), GUIStyle>();
 
     public static GUIStyle TinyWrap
     {
@@ -220,7 +220,7 @@ public static class UI
         // Valheim box language: dark interior, gold hairline, inner shadow rule.
         var navy = new Color(0.15f, 0.21f, 0.29f);
         var navLo = new Color(0.07f, 0.10f, 0.15f);
-        var goldLo = new Color(0.50f, 0.36f, 0.15f), goldHi = new Color(0.98f, 0.85f, 0.52f);
+        Color goldLo = new Color(0.50f, 0.36f, 0.15f), goldHi = new Color(0.98f, 0.85f, 0.52f);
 
         Panel   = Framed(64, 8, 2.4f, navy, navLo, goldLo, goldHi, 0.95f);
         Plate   = Framed(32, 4, 1.3f, new Color(0.12f, 0.17f, 0.24f), new Color(0.06f, 0.09f, 0.13f), goldLo, goldHi, 0.93f);
@@ -504,7 +504,7 @@ public static class UI
     public static void Nine(Rect r, Texture2D t, int border)
     {
         if (!Repaint || t == null) return;
-        if (!nine.TryGetValue(t, out var st)) nine[t] = st = new GUIStyle
+        if (!nine.TryGetValue((t, border), out var st)) nine[(t, border)] = st = new GUIStyle
         {
             normal = { background = t }, border = new RectOffset(border, border, border, border),
         };
