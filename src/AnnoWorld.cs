@@ -18,8 +18,9 @@ namespace ValheimAnno
         {
             world = name;
             Economy.Stock.Clear();
-            if (!File.Exists(FileOf(name))) return;
-            foreach (var line in File.ReadAllLines(FileOf(name)))
+            var file = FileOf(name);
+            if (!File.Exists(file)) return;
+            foreach (var line in File.ReadAllLines(file))
             {
                 int eq = line.IndexOf('=');
                 if (eq > 0) Economy.Stock[line.Substring(0, eq)] = int.Parse(line.Substring(eq + 1));
@@ -30,8 +31,9 @@ namespace ValheimAnno
         public static void SaveLast()
         {
             if (world == null) return;
-            Directory.CreateDirectory(Path.GetDirectoryName(FileOf(world)));
-            File.WriteAllLines(FileOf(world), Economy.Stock.Select(p => p.Key + "=" + p.Value));
+            var file = FileOf(world);
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllLines(file, Economy.Stock.Select(p => p.Key + "=" + p.Value));
         }
     }
 }

@@ -69,11 +69,12 @@ public static class Game
     /// <summary>Update on every component, then OnGUI for layout, the mouse-down if any and repaint, which is printed.</summary>
     public static void Frame(bool click)
     {
+        Action onGui = () => Manager.SendMessage("OnGUI");
         Manager.SendMessage("Update");
-        Gui(EventType.Layout, () => Manager.SendMessage("OnGUI"));
-        if (click) Gui(EventType.MouseDown, () => Manager.SendMessage("OnGUI"));
+        Gui(EventType.Layout, onGui);
+        if (click) Gui(EventType.MouseDown, onGui);
         GUI.Drawn.Clear();
-        Gui(EventType.Repaint, () => Manager.SendMessage("OnGUI"));
+        Gui(EventType.Repaint, onGui);
         foreach (var d in GUI.Drawn)
             if (!string.IsNullOrEmpty(d.Text)) Console.WriteLine($"[draw] \"{d.Text}\" at {d.Rect}");
     }

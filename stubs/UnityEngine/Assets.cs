@@ -75,8 +75,9 @@ namespace UnityEngine
         /// <summary>Only characters requested into the texture have info, as in the engine.</summary>
         public bool GetCharacterInfo(char ch, out CharacterInfo info, int size)
         {
-            info = requested.Contains(ch) ? new CharacterInfo { advance = size / 2, glyphWidth = size / 2 } : default;
-            return requested.Contains(ch);
+            bool known = requested.Contains(ch);
+            info = known ? new CharacterInfo { advance = size / 2, glyphWidth = size / 2 } : default;
+            return known;
         }
     }
 }
