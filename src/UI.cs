@@ -44,6 +44,7 @@ public static class UI
         // back. Portrait is stored as 1 or 0 and read back with a > 0.5 test. Begin(rig) and
         // End(rig) must pair, because a second Begin(rig) overwrites this.
         saved = new Vector4(S, W, H, Portrait ? 1f : 0f);
+        savedMatrix = GUI.matrix;
         // Begin(rig) rewrites the event's mouse position to the rig's cursor, so the real one is
         // kept for End(rig) to restore.
         if (Event.current != null) savedMouse = Event.current.mousePosition;
@@ -69,7 +70,7 @@ public static class UI
     public static void End(Rig rig)
     {
         if (rig == null) { End(); return; }
-        GUI.matrix = Matrix4x4.identity;
+        GUI.matrix = savedMatrix;
         GUI.color = Color.white;
         RenderTexture.active = passPrev;
         Pass = null;
@@ -206,6 +207,7 @@ public static class UI
     public static Rig Pass;
     private static RenderTexture passPrev;
     private static Vector4 saved;
+    private static Matrix4x4 savedMatrix;
     private static Vector2 savedMouse;
     public static bool Portrait;
 

@@ -28,6 +28,8 @@ static class Setup
         Out = new StringWriter();
         Console.SetOut(Out);
         AnnoMode.On = false;
+        UnityEngine.Screen.SetResolution(1920, 1080, true);
+        Rot.On = false;
         Mouse.current.position.value = default;
         Game.Start(folder);
     }

@@ -12,8 +12,6 @@ public class UITests
     public UITests()
     {
         Setup.Start();
-        Screen.SetResolution(1920, 1080, true);
-        Rot.On = false;
         In.Fake = false;
         UI.AboveR.Clear(); UI.AboveL.Clear(); UI.AboveO.Clear();
     }
@@ -70,15 +68,16 @@ public class UITests
         var rig = new Rig(1520, 2800) { CursorPos = new Vector2(300, 400) };
         var screenTarget = new RenderTexture(1920, 1080, 24);
         RenderTexture.active = screenTarget;
+        Screen.SetResolution(2560, 1440, true);
         Pass(EventType.MouseDown, () =>
         {
-            var before = (UI.S, UI.W, UI.H, UI.Portrait, Event.current.mousePosition);
+            var before = (UI.S, UI.W, UI.H, UI.Portrait, Event.current.mousePosition, GUI.matrix);
             UI.Begin(rig);
             Assert.Same(rig.RT, RenderTexture.active);
             Assert.Equal((2f, 760f, true, new Vector2(150, 200)), (UI.S, UI.W, UI.Portrait, Event.current.mousePosition));
             Assert.False(UI.Click(new Rect(0, 0, 2000, 2000)));
             UI.End(rig);
-            Assert.Equal(before, (UI.S, UI.W, UI.H, UI.Portrait, Event.current.mousePosition));
+            Assert.Equal(before, (UI.S, UI.W, UI.H, UI.Portrait, Event.current.mousePosition, GUI.matrix));
             Assert.Same(screenTarget, RenderTexture.active);
         }, 500, 500);
     }
