@@ -123,7 +123,7 @@ namespace ValheimAnno
         /// </summary>
         public static bool UiHidden;
 
-        HarmonyLib.Harmony harmony;
+        Harmony harmony;
 
         void Awake()
         {
@@ -273,7 +273,7 @@ namespace ValheimAnno
         }
 
         public static void Log(string s) { if (I != null) I.Logger.LogInfo(s); }
-        static readonly System.Collections.Generic.Dictionary<string, int> quietNext = new System.Collections.Generic.Dictionary<string, int>();
+        static readonly Dictionary<string, int> quietNext = new Dictionary<string, int>();
         /// <summary>
         /// Logs a caught exception as a warning, at most once per minute for each distinct where
         /// string. The first call for a given string always logs. Each distinct string keeps one
