@@ -53,7 +53,7 @@ public static class UI
         passPrev = RenderTexture.active;
         RenderTexture.active = rig.RT;
 
-        var pw = (float)rig.W; var ph = (float)rig.H;
+        float pw = rig.W, ph = rig.H;
         Portrait = ph > pw * 1.2f;
         // Portrait surfaces scale to a fixed width, landscape ones by height and the UI scale setting.
         S = Portrait ? pw / PortraitWidth
@@ -152,8 +152,7 @@ public static class UI
         if (Pass != null) return Pass.CursorPos / S;
         if (Rot.On)
         {
-            var real = Rot.ToPortrait(In.MousePos);
-            return real / S;
+            return Rot.ToPortrait(In.MousePos) / S;
         }
         // Unity input has its origin at the bottom left and GUI at the top left, so y is flipped.
         // On a 1080 px screen, input y 1000 becomes GUI y 80 before dividing by S.
